@@ -43,10 +43,9 @@ namespace Helper
 		/// </summary>
 		public static string GetLastLogLines(int numOfLines) {
 			var lines = new System.Collections.Generic.List<string>() { string.Empty };
-			if (File.Exists(GetLogFilePathBackup())) {
-				// Reads from the backup file, not the current log; without a backup the result is
-				// a single empty line.
-				lines = File.ReadLines(GetLogFilePathBackup()).Reverse().Take(numOfLines).ToList();
+			if (File.Exists(GetLogFilePath())) {
+				// Reads the current log; without a log the result is a single empty line.
+				lines = File.ReadLines(GetLogFilePath()).Reverse().Take(numOfLines).ToList();
 				lines.Reverse();
 			}
 

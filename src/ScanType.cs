@@ -11,6 +11,12 @@ namespace Helper
 
 		public ScanTypes ScanToPerform { get; set; }
 
+		public ScanType(ScanTypes type, Guid guid = default(Guid))
+		{
+			Folders = new List<string>();
+			BuildPathsFromTypeString(type, guid);
+		}
+
 		private void BuildPathsFromTypeString(ScanTypes type, Guid guid)
 		{
 			// Cleared first so a rebuild never keeps paths from an earlier scan type.
