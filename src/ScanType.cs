@@ -43,7 +43,7 @@ namespace Helper
                 
                 Folders.Add(Path.GetTempPath());
 
-				AddDriveInfo(@"\windows\system32");
+				AddDriveInfo(@"windows\system32");
 			}
 
 			else if (type == ScanTypes.CustomFolders)
@@ -92,7 +92,7 @@ namespace Helper
 				// setting allows it.
 				if (drive.IsReady && (drive.DriveType != DriveType.Removable || Global.Settings.ScanRemovableDrives))
 				{
-					Folders.Add(drive.Name + (pathAppend == null ? string.Empty : @"\" + pathAppend));
+					Folders.Add(drive.Name + pathAppend);
 				}
 			}
 		}

@@ -69,10 +69,29 @@ namespace Helper.Tests
 
 			Global.IsRegistered = true;
 			Assert.True(Global.Proxy.IsValidForScan);
-			foreach (AvState busy in new[] { AvState.Updating, AvState.Initialising, AvState.Scanning, AvState.Running, AvState.Idle, AvState.CheckForUpdate })
+			WriteState(AvState.Idle);
+			Assert.True(Global.Proxy.IsValidForScan);
+			foreach (AvState busy in new[] { AvState.Updating, AvState.Initialising, AvState.Scanning, AvState.Running, AvState.CheckForUpdate })
 			{
 				WriteState(busy);
 				Assert.False(Global.Proxy.IsValidForScan);
+			}
+		}
+
+		[Fact]
+		public void QuarantineRequestThatCannotBeWrittenIsNotSent()
+		{
+			// Every call that reaches the engine ends in Connect, which throws here.
+			var proxy = new AvServiceProxy();
+			Directory.CreateDirectory(AvServiceProxy.QuarantineList);
+			try
+			{
+				Assert.Null(Record.Exception(() => proxy.RestoreFromQuarantine(new[] { "restore" })));
+				Assert.Null(Record.Exception(() => proxy.DeleteFromQuarantine(new[] { "delete" })));
+			}
+			finally
+			{
+				Directory.Delete(AvServiceProxy.QuarantineList);
 			}
 		}
 

@@ -31,8 +31,7 @@ namespace Helper.Tests
 			Assert.Equal(SpecialFolders.GetPath(SpecialFolder.Downloads), folders[0]);
 			Assert.Equal(SpecialFolders.GetPath(SpecialFolder.Desktop), folders[1]);
 			Assert.Equal(Path.GetTempPath(), folders[2]);
-			Assert.Equal(new ScanType(ScanTypes.FullSystem).Folders.Count, folders.Count - 3);
-			Assert.All(folders.Skip(3), f => Assert.EndsWith(@"\windows\system32", f));
+			Assert.Equal(new ScanType(ScanTypes.FullSystem).Folders.Select(d => d + @"windows\system32"), folders.Skip(3));
 		}
 
 		[Fact]

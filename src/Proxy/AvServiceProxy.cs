@@ -100,7 +100,6 @@ namespace Helper.Proxy
                                    (state != AvState.Initialising) &&
                                    (state != AvState.Scanning) &&
                                    (state != AvState.Running) &&
-                                   (state != AvState.Idle) &&
                                    (state != AvState.CheckForUpdate);
 
                 if (!returnValue)
@@ -168,6 +167,10 @@ namespace Helper.Proxy
         public bool Connect()
         {
             LogMessage(k.bb(-120037389));
+            if (m_EngineChannelFactory != null)
+            {
+                m_EngineChannelFactory.Abort();
+            }
             m_EngineChannelFactory = new DuplexChannelFactory<IAvServiceEng>(new InstanceContext(this), new NetNamedPipeBinding(NetNamedPipeSecurityMode.None)
                                                 , new EndpointAddress(k.bb(-120037603) + LabelSetup.LabelNameNoSpace));
             m_EngineChannelFactory.Faulted += m_EngineChannelFactory_Faulted;
@@ -401,7 +404,12 @@ namespace Helper.Proxy
         
         public void Dispose()
         {
+            _tmrThread.Dispose();
             Unsubscribe();
+            if (m_EngineChannelFactory != null)
+            {
+                m_EngineChannelFactory.Abort();
+            }
         }
 
         ////////////////////////////////////
@@ -456,10 +464,12 @@ namespace Helper.Proxy
             catch (IOException error)
             {
                 LogMessage(k.bb(-120039332) + error.Message);
+                return;
             }
             catch (Exception ex)
             {
                 LogMessage(ex.ToString());
+                return;
             }
 
             try
@@ -495,6 +505,7 @@ namespace Helper.Proxy
             catch (Exception error)
             {
                 LogMessage(k.bb(-120039297) + error.Message);
+                return;
             }
             try
             {
@@ -524,6 +535,7 @@ namespace Helper.Proxy
             catch (Exception error)
             {
                 LogMessage(k.bb(-120038997) + error.Message);
+                return;
             }
             try
             {
@@ -744,15 +756,15 @@ namespace Helper.Proxy
             }
             if (PipeState == CommunicationState.Opening)
             {
-                while (PipeState != CommunicationState.Opened)
+                while (PipeState == CommunicationState.Opening)
                 {
                     System.Threading.Thread.Sleep(1000);
                 }
-                return;
             }
             if (PipeState == CommunicationState.Closed)
             {
                 Connect();
+                _tmrThread.Start();
                 return;
             }
             if (PipeState == CommunicationState.Closing)
