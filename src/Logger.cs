@@ -13,15 +13,15 @@ namespace Helper
         /// <summary>
         /// 例外示すフラグ
         /// </summary>
-        private static string exceptionFlag = Properties.Resources.P170;
+        private static string exceptionFlag = Properties.Resources.ExceptionFlag;
 		/// <summary>
 		/// ログファイルパスを取得します。
 		/// </summary>
-		private static string GetLogFilePath() { return Path.Combine(Helper.AppData, Properties.Resources.P171); }
+		private static string GetLogFilePath() { return Path.Combine(Helper.AppData, Properties.Resources.LogFileName); }
 		/// <summary>
 		/// AHTLogバックアップファイルのパスを取得します。
 		/// </summary>
-		private static string GetLogFilePathBackup() { return Path.Combine(Helper.AppData, Properties.Resources.P348); }
+		private static string GetLogFilePathBackup() { return Path.Combine(Helper.AppData, Properties.Resources.LogBackupFileName); }
 
 		/// <summary>
 		/// すべてのログを取得します。
@@ -63,11 +63,11 @@ namespace Helper
         {
 			try {
 				using (var sw = new StreamWriter(GetLogFilePath(), true)) {
-                    sw.WriteLine(Properties.Resources.P172, new object[] { DateTime.Now.ToShortDateString(),
+                    sw.WriteLine(Properties.Resources.LogLineFormat, new object[] { DateTime.Now.ToShortDateString(),
                         DateTime.Now.ToLongTimeString(),
                         method,
                         line,
-                        (isException ? exceptionFlag + Properties.Resources.P173 : string.Empty)
+                        (isException ? exceptionFlag + Properties.Resources.ExceptionFlagEnd : string.Empty)
                     });
                 }
             }
@@ -83,7 +83,7 @@ namespace Helper
 		public static void OpenLog() {
 			// Remove old log backup
 			try {
-				string[] logFileBackups = Directory.GetFiles(Helper.AppData, Properties.Resources.P350);
+				string[] logFileBackups = Directory.GetFiles(Helper.AppData, Properties.Resources.LogBackupPattern);
 				for (int i = 0; i < logFileBackups.Length; i++) {
 					var s = logFileBackups[i];
 					var span = DateTime.Now - File.GetLastWriteTime(s);
@@ -101,7 +101,7 @@ namespace Helper
                 var file = new FileInfo(GetLogFilePath());
                 if (!file.Exists)
                 {
-					File.WriteAllText(GetLogFilePath(), Properties.Resources.P174 + DateTime.Now.ToLongDateString() + Environment.NewLine);
+					File.WriteAllText(GetLogFilePath(), Properties.Resources.LogStarted + DateTime.Now.ToLongDateString() + Environment.NewLine);
 					// Refresh is needed, otherwise Length would still see the file as missing and
 					// throw.
 					file.Refresh();
@@ -110,7 +110,7 @@ namespace Helper
                 // fall through to archiving.
                 if(file.Length <= 1048576)
                 {
-                    File.AppendAllText(GetLogFilePath(), Properties.Resources.P349);
+                    File.AppendAllText(GetLogFilePath(), Properties.Resources.LogOpened);
                     return;
                 }
 
@@ -120,7 +120,7 @@ namespace Helper
 					var ext = Path.GetExtension(GetLogFilePath());
 
 					int max = 0;
-					var backups = Directory.GetFiles(Path.GetDirectoryName(GetLogFilePath()), name + Properties.Resources.P175);
+					var backups = Directory.GetFiles(Path.GetDirectoryName(GetLogFilePath()), name + Properties.Resources.LogArchivePattern);
 					foreach (var backup in backups)
 					{
 						int i = backup.LastIndexOf('.') - 1;
@@ -146,7 +146,7 @@ namespace Helper
 					// 3 present the next is 4; with none it is 1.
 					max++;
 
-					var remain = Path.GetDirectoryName(GetLogFilePath()) + Properties.Resources.P176 + name + max + ext;
+					var remain = Path.GetDirectoryName(GetLogFilePath()) + Properties.Resources.DirectorySeparator + name + max + ext;
 					// Copy with overwrite before clearing, so the entries are kept even if the
 					// clear below fails.
 					File.Copy(GetLogFilePath(), remain, true);

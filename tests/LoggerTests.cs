@@ -6,7 +6,7 @@ namespace Helper.Tests
 {
 	public class LoggerTests : IDisposable
 	{
-		private static readonly string LogFile = Path.Combine(Helper.AppData, Properties.Resources.P171);
+		private static readonly string LogFile = Path.Combine(Helper.AppData, Properties.Resources.LogFileName);
 
 		public LoggerTests()
 		{
@@ -31,7 +31,7 @@ namespace Helper.Tests
 		{
 			Logger.OpenLog();
 
-			Assert.StartsWith(Properties.Resources.P174, Logger.LogText);
+			Assert.StartsWith(Properties.Resources.LogStarted, Logger.LogText);
 		}
 
 		[Fact]
@@ -41,7 +41,7 @@ namespace Helper.Tests
 
 			Logger.OpenLog();
 
-			Assert.Equal("entry" + Environment.NewLine + Properties.Resources.P349, Logger.LogText);
+			Assert.Equal("entry" + Environment.NewLine + Properties.Resources.LogOpened, Logger.LogText);
 		}
 
 		[Fact]
@@ -80,10 +80,10 @@ namespace Helper.Tests
 			Assert.Equal(2, lines.Length);
 			Assert.Contains("First", lines[0]);
 			Assert.Contains("plain line", lines[0]);
-			Assert.DoesNotContain(Properties.Resources.P170, lines[0]);
+			Assert.DoesNotContain(Properties.Resources.ExceptionFlag, lines[0]);
 			Assert.Contains("Second", lines[1]);
 			Assert.Contains("failed line", lines[1]);
-			Assert.Contains(Properties.Resources.P170 + Properties.Resources.P173, lines[1]);
+			Assert.Contains(Properties.Resources.ExceptionFlag + Properties.Resources.ExceptionFlagEnd, lines[1]);
 		}
 
 		[Fact]
