@@ -63,12 +63,11 @@ namespace Helper
         {
 			try {
 				using (var sw = new StreamWriter(GetLogFilePath(), true)) {
-                    sw.WriteLine(Properties.Resources.LogLineFormat, new object[] { DateTime.Now.ToShortDateString(),
+                    sw.WriteLine(Properties.Resources.LogLineFormat, DateTime.Now.ToShortDateString(),
                         DateTime.Now.ToLongTimeString(),
                         method,
                         line,
-                        (isException ? exceptionFlag + Properties.Resources.ExceptionFlagEnd : string.Empty)
-                    });
+                        (isException ? exceptionFlag + Properties.Resources.ExceptionFlagEnd : string.Empty));
                 }
             }
             catch {
