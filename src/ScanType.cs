@@ -84,9 +84,7 @@ namespace Helper
 
 		private void AddDriveInfo(string pathAppend = null)
 		{
-			var driveList = System.IO.DriveInfo.GetDrives();
-
-			foreach (var drive in driveList)
+			foreach (var drive in DriveInfo.GetDrives())
 			{
 				// Drives that are not ready are skipped. Removable drives are added only when the
 				// setting allows it.
@@ -109,7 +107,7 @@ namespace Helper
 				return ScanTypes.CustomFolders;
 
 			// Any string matching none of the three names returns -1 cast to ScanTypes.
-			return (ScanTypes)unchecked((int)0xFFFFFFFF);
+			return (ScanTypes)(-1);
 		}
 	}
 }
