@@ -852,8 +852,7 @@ namespace Helper.Proxy
             try
             {
                 byte[] buffer = File.ReadAllBytes(AvSrvEngine.AvServiceEng.CurrentStateFilePath);
-                int state = BitConverter.ToInt32(buffer, 0);
-                return (AvState)state;
+                return (AvState)BitConverter.ToInt32(buffer, 0);
             }
             catch (Exception error)
             {
